@@ -35,8 +35,7 @@ namespace Evritra.TELREVEX.IA.IA
 		#region core methods
 		static void SetCurrentDir()
 		{
-			string strDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			strDir = strDir.Substring(6);
+			string strDir = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 			Directory.SetCurrentDirectory(strDir);
 		}
 	
@@ -139,7 +138,7 @@ namespace Evritra.TELREVEX.IA.IA
 			{
 				if(param[i].ToLower().StartsWith("filename"))
 				{
-					fileName = param[i].Substring(8);
+					fileName = param[i].Substring(8).Trim();
 					param[i] = "";
 				}
 			}

@@ -112,4 +112,11 @@ namespace Evritra.TELREVEX.IA.IA
             return null;
         }
     }
+
+    public class IAAttribute
+    {
+        public int index;
+        public string Name;
+        public string Value;
+    }
 }
