@@ -5,7 +5,13 @@ namespace IA.Tests
 {
 	public class CommandTests
 	{
-		private const string Manifest = "<CCD_MANIFEST><CCD_NAME>MYSECTION</CCD_NAME><FILES><FILE ID='0'>MyColl.dll</FILE><FILE ID='1'>MyColl.txt</FILE></FILES></CCD_MANIFEST>";
+		/* A collector's files beside IA.exe, and its manifest in the user's folder. */
+		private static void WriteCollector(ProgramFolder ia)
+		{
+			File.WriteAllText(Path.Combine(ia.Bin, "MyColl.dll"), "not an assembly");
+			File.WriteAllText(Path.Combine(ia.Bin, "MyColl.txt"), "notes");
+			File.WriteAllText(Path.Combine(ia.User, "M.xml"), "<CCD_MANIFEST><CCD_NAME>MYSECTION</CCD_NAME><FILES><FILE ID='0'>MyColl.dll</FILE><FILE ID='1'>MyColl.txt</FILE></FILES></CCD_MANIFEST>");
+		}
 
 		[Fact]
 		public void HelpPrintsTheParameterListOrTheOptionsBlock()
@@ -46,9 +52,7 @@ namespace IA.Tests
 		{
 			using (ProgramFolder ia = new ProgramFolder())
 			{
-				File.WriteAllText(Path.Combine(ia.Bin, "MyColl.dll"), "not an assembly");
-				File.WriteAllText(Path.Combine(ia.Bin, "MyColl.txt"), "notes");
-				File.WriteAllText(Path.Combine(ia.User, "M.xml"), Manifest);
+				WriteCollector(ia);
 				Assert.EndsWith("Register completed.\nDone.\n", ia.Run("-register", "M.xml"));
 				Assert.Equal("notes", File.ReadAllText(Path.Combine(ia.Bin, "Custom/MyColl/MyColl.txt")));
 				Assert.Contains("<SECTION ID=\"MYSECTION\" CLTNAME=\"MyColl\" CLTTYPE=\"2\" />", File.ReadAllText(Path.Combine(ia.Bin, "metadata.xml")));
@@ -66,9 +70,7 @@ namespace IA.Tests
 		{
 			using (ProgramFolder ia = new ProgramFolder())
 			{
-				File.WriteAllText(Path.Combine(ia.Bin, "MyColl.dll"), "not an assembly");
-				File.WriteAllText(Path.Combine(ia.Bin, "MyColl.txt"), "notes");
-				File.WriteAllText(Path.Combine(ia.User, "M.xml"), Manifest);
+				WriteCollector(ia);
 				ia.Run("-register", "M.xml");
 				ia.Run("-unregister", "M.xml");
 				Assert.DoesNotContain("MYSECTION", File.ReadAllText(Path.Combine(ia.Bin, "metadata.xml")));

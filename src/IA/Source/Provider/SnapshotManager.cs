@@ -93,23 +93,8 @@ namespace Source.Provider
 			bool bContinue = true;
 			for(int i = 0; i < sections.Length && bContinue; i++)
 			{
-				bContinue = Report(sections[i], 1, i * 100 / sections.Length);
-				if(!bContinue) {break;}
-				int status = 0;
-				try
-				{
-					TableType[] tables = engine.Collect(sections[i]);
-					foreach(TableType table in tables)
-					{
-						if(!table.IsValid) {throw new Exception("cannot read table " + table.TableName);}
-					}
-					WriteSection(writer, sections[i], tables);
-				}
-				catch(Exception)
-				{
-					status = -1;
-				}
-				bContinue = Report(sections[i], status, (i + 1) * 100 / sections.Length);
+				bContinue = Report(sections[i], 1, i * 100 / sections.Length)
+					&& Report(sections[i], WriteSection(writer, engine, sections[i]), (i + 1) * 100 / sections.Length);
 			}
 			writer.WriteEndElement();
 			writer.WriteEndDocument();
@@ -126,15 +111,29 @@ namespace Source.Provider
 		private bool Report(string strSection, int intStatus, int intPercentage)
 		{
 			bool bContinue = true;
-			foreach(ISnapshotConsumer consumer in consumers.ToArray())
+			foreach(ISnapshotConsumer consumer in consumers)
 			{
 				bContinue &= consumer.Report(strSection, intStatus, intPercentage);
 			}
 			return bContinue;
 		}
 
-		private static void WriteSection(XmlTextWriter writer, string strSection, TableType[] tables)
+		/* Writes a section; returns 0, or -1 where it cannot be collected and nothing is written. */
+		private static int WriteSection(XmlTextWriter writer, Engine engine, string strSection)
 		{
+			TableType[] tables;
+			try
+			{
+				tables = engine.Collect(strSection);
+			}
+			catch(Exception)
+			{
+				return -1;
+			}
+			foreach(TableType table in tables)
+			{
+				if(!table.IsValid) {return -1;}
+			}
 			writer.WriteStartElement("SECTION");
 			writer.WriteAttributeString("ID", strSection);
 			foreach(TableType table in tables)
@@ -158,6 +157,7 @@ namespace Source.Provider
 				writer.WriteEndElement();
 			}
 			writer.WriteEndElement();
+			return 0;
 		}
 	}
 }
