@@ -324,7 +324,7 @@ namespace Evritra.TELREVEX.IA.IA
 				SetCurrentDir();
 				IAMain ia = new IAMain();
 				GlobalSetting setting = GlobalSetting.Instance();
-				//set parameter and caculate tableset
+				//set parameter and calculate tableset
 				bool bNoParam = false;
 				if(argsin.Length == 0) {bNoParam = true;}
 				setting.SetParameter(argsin);
@@ -560,7 +560,7 @@ namespace Evritra.TELREVEX.IA.IA
 			{
 				SnapshotManager man = SnapshotManager.Instance();
 				string strPath = "";
-				if(man.GetSnapIndexs().Length > 0)
+				if(man.GetSnapIndexes().Length > 0)
 				{
 					strPath = man.GetPath(man.GetBaseline());
 				}
@@ -579,7 +579,7 @@ namespace Evritra.TELREVEX.IA.IA
 
 		#region business methods
 		/// <summary>
-		/// Create the driver to use telemetry claassess.
+		/// Create the driver to use telemetry classes.
 		/// </summary>
 		public void Install()
 		{
@@ -616,7 +616,7 @@ namespace Evritra.TELREVEX.IA.IA
 		}
 
 		/// <summary>
-		/// Remove the driver that using telemetry claassess.
+		/// Remove the driver that uses telemetry classes.
 		/// </summary>
 		public void Uninstall()
 		{

@@ -68,7 +68,7 @@ namespace Evritra.TELREVEX.IA.IA
             return XmlNode;
         }
 
-        public void AddChileNode(IAXmlNode node)
+        public void AddChildNode(IAXmlNode node)
         {
             int x = XmlNode.Length;
             IAXmlNode[] arr1 = new IAXmlNode[x + 1];

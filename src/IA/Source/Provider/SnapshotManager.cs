@@ -58,7 +58,7 @@ namespace Source.Provider
 			return Snap(new Engine(-1), sections, path);
 		}
 
-		public int[] GetSnapIndexs()
+		public int[] GetSnapIndexes()
 		{
 			int[] indexes = new int[paths.Count];
 			for(int i = 0; i < indexes.Length; i++) {indexes[i] = i;}
