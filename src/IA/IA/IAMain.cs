@@ -76,45 +76,45 @@ namespace Evritra.TELREVEX.IA.IA
 		// return -1 if there are more than one main parameters
 		static private int VerifyParam(string[] args)
 		{
-			int targ = -1;
+			int mainParam = -1;
 			for(int count = 0; count < args.Length; count++)
 			{
 				if(args[count].ToLower() == "vpd" || args[count].ToLower() == "install" || args[count].ToLower().StartsWith("level") || args[count].ToLower().StartsWith("query") || args[count].ToLower().StartsWith("section") || args[count].ToLower().StartsWith("probes") || args[count].ToLower().StartsWith("register") || args[count].ToLower() == "uninstall")
 				{
-					if(targ == -1) {targ = count;}
+					if(mainParam == -1) {mainParam = count;}
 					else {return -1;}
 				}
 				if(args[count].ToLower().StartsWith("listsections"))
 				{
-					if(targ == -1) {targ = count;}
-					else if(!args[targ].ToLower().StartsWith("level")) {return -1;}
+					if(mainParam == -1) {mainParam = count;}
+					else if(!args[mainParam].ToLower().StartsWith("level")) {return -1;}
 				}
 				if(args[count].ToLower().StartsWith("listtables"))
 				{
-					if(targ == -1) {targ = count;}
-					else if(!args[targ].ToLower().StartsWith("level")) {return -1;}
+					if(mainParam == -1) {mainParam = count;}
+					else if(!args[mainParam].ToLower().StartsWith("level")) {return -1;}
 				}
 				if(args[count].ToLower().StartsWith("unregister"))
 				{
-					if(targ == -1) {targ = count;}
+					if(mainParam == -1) {mainParam = count;}
 					else 
 					{
-						if(!args[targ].ToLower().StartsWith("delete") && !args[targ].ToLower().StartsWith("unregister")) {return -1;}
+						if(!args[mainParam].ToLower().StartsWith("delete") && !args[mainParam].ToLower().StartsWith("unregister")) {return -1;}
 						else
 						{
-							string temp = args[targ];
-							args[targ] = args[count];
+							string temp = args[mainParam];
+							args[mainParam] = args[count];
 							args[count] = temp;
 						}
 					}
 				}
 				if(args[count].ToLower().StartsWith("delete"))
 				{
-					if(targ == -1) {targ = count;}
-					else if(!args[targ].ToLower().StartsWith("unregister") && !args[targ].ToLower().StartsWith("delete")) {return -1;}
+					if(mainParam == -1) {mainParam = count;}
+					else if(!args[mainParam].ToLower().StartsWith("unregister") && !args[mainParam].ToLower().StartsWith("delete")) {return -1;}
 				}
 			}
-			return targ;
+			return mainParam;
 		}
 
 		static private bool TrimInvalidParam(string[] args)
@@ -661,31 +661,31 @@ namespace Evritra.TELREVEX.IA.IA
 				SnapshotManager man = SnapshotManager.Instance();
 				man.RegisterConsumer(this);
 				//change stringSectionName into string[]
-				string[] array;
-				ArrayList a;
+				string[] names;
+				ArrayList uniqueNames;
 				int i;
-				string[] s;
-				int ii;
-				array = strSectionNames.Split(new char[]{',', ' '});
-				a = new ArrayList(array.Length);
-				for(i = 0; i < array.Length; i++)
+				string[] sections;
+				int j;
+				names = strSectionNames.Split(new char[]{',', ' '});
+				uniqueNames = new ArrayList(names.Length);
+				for(i = 0; i < names.Length; i++)
 				{
-					if(array[i].Length > 0)
+					if(names[i].Length > 0)
 					{
-						if(array[i].IndexOf('.') >= 0)
-							array[i] = array[i].Substring(0, array[i].IndexOf('.'));
-						if(array[i].ToUpper() == "DEVICE_MANAGER")
-							array[i] = "DEVICE_MANAGER_SETTINGS";
-						if(!a.Contains(array[i]))
-							a.Add(array[i]);
+						if(names[i].IndexOf('.') >= 0)
+							names[i] = names[i].Substring(0, names[i].IndexOf('.'));
+						if(names[i].ToUpper() == "DEVICE_MANAGER")
+							names[i] = "DEVICE_MANAGER_SETTINGS";
+						if(!uniqueNames.Contains(names[i]))
+							uniqueNames.Add(names[i]);
 					}
 				}
-				s = new string[a.Count];
-				for(ii = 0; ii < s.Length; ii++)
+				sections = new string[uniqueNames.Count];
+				for(j = 0; j < sections.Length; j++)
 				{
-					s[ii] = a[ii].ToString();
+					sections[j] = uniqueNames[j].ToString();
 				}
-				man.SnapSections(s, strOutputFullName);
+				man.SnapSections(sections, strOutputFullName);
 
 				man.UnregisterConsumer(this);
 				this.PrintConsole("Close output file: " + strOutputFullName);
@@ -800,15 +800,15 @@ namespace Evritra.TELREVEX.IA.IA
 
 				if(File.Exists(strCCDFileName))
 				{
-					XmlDocument XmlDocument1 = new XmlDocument();
-					XmlDocument1.XmlResolver = null;
-					XmlDocument1.Load(strCCDFileName);
+					XmlDocument manifestDoc = new XmlDocument();
+					manifestDoc.XmlResolver = null;
+					manifestDoc.Load(strCCDFileName);
 
 					// Parse section name
-					XmlNode node1 = XmlDocument1.SelectSingleNode("CCD_MANIFEST/CCD_NAME");
-					if (node1 != null)
+					XmlNode nameNode = manifestDoc.SelectSingleNode("CCD_MANIFEST/CCD_NAME");
+					if (nameNode != null)
 					{
-						strSectionName = node1.InnerText;
+						strSectionName = nameNode.InnerText;
 					}
 					else
 					{
@@ -817,7 +817,7 @@ namespace Evritra.TELREVEX.IA.IA
 					}
 
 					// Parse STP name
-					XmlNodeList nl = XmlDocument1.SelectNodes("CCD_MANIFEST/FILES/FILE[@ID='0']");
+					XmlNodeList nl = manifestDoc.SelectNodes("CCD_MANIFEST/FILES/FILE[@ID='0']");
 					if (nl.Count != 0)
 					{
 						if (nl.Count == 1)
@@ -838,7 +838,7 @@ namespace Evritra.TELREVEX.IA.IA
 					}
 
 					// Retrieve+copy files
-					nl = XmlDocument1.SelectNodes("CCD_MANIFEST/FILES/FILE");
+					nl = manifestDoc.SelectNodes("CCD_MANIFEST/FILES/FILE");
 					for (int i=0; i< nl.Count; i++){
 						strFileName = nl.Item(i).InnerText.Trim();
 						string strCurrentPath = Environment.CurrentDirectory + "\\" + strFileName;
@@ -895,15 +895,15 @@ namespace Evritra.TELREVEX.IA.IA
 
 				if(File.Exists(strCCDFileName))
 				{
-					XmlDocument XmlDocument1 = new XmlDocument();
-					XmlDocument1.XmlResolver = null;
-					XmlDocument1.Load(strCCDFileName);
+					XmlDocument manifestDoc = new XmlDocument();
+					manifestDoc.XmlResolver = null;
+					manifestDoc.Load(strCCDFileName);
 
 					// Parse section name
-					XmlNode node1 = XmlDocument1.SelectSingleNode("CCD_MANIFEST/CCD_NAME");
-					if (node1 != null)
+					XmlNode nameNode = manifestDoc.SelectSingleNode("CCD_MANIFEST/CCD_NAME");
+					if (nameNode != null)
 					{
-						strSectionName = node1.InnerText;
+						strSectionName = nameNode.InnerText;
 					}
 					else
 					{
@@ -912,7 +912,7 @@ namespace Evritra.TELREVEX.IA.IA
 					}
 
 					// Parse STP name
-					XmlNodeList nl = XmlDocument1.SelectNodes("CCD_MANIFEST/FILES/FILE[@ID='0']");
+					XmlNodeList nl = manifestDoc.SelectNodes("CCD_MANIFEST/FILES/FILE[@ID='0']");
 					if (nl.Count != 0)
 					{
 						if (nl.Count == 1)
@@ -962,12 +962,12 @@ namespace Evritra.TELREVEX.IA.IA
 				string strFileName = "";
 				if(File.Exists(strCCDFileName))
 				{
-					XmlDocument XmlDocument1 = new XmlDocument();
-					XmlDocument1.XmlResolver = null;
-					XmlDocument1.Load(strCCDFileName);
+					XmlDocument manifestDoc = new XmlDocument();
+					manifestDoc.XmlResolver = null;
+					manifestDoc.Load(strCCDFileName);
 
 					// parse STP name
-					XmlNodeList nl = XmlDocument1.SelectNodes("CCD_MANIFEST/FILES/FILE[@ID='0']");
+					XmlNodeList nl = manifestDoc.SelectNodes("CCD_MANIFEST/FILES/FILE[@ID='0']");
 					if (nl.Count != 0)
 					{
 						if (nl.Count == 1)
@@ -988,7 +988,7 @@ namespace Evritra.TELREVEX.IA.IA
 					}
 
 					// retrieve+delete files
-					nl = XmlDocument1.SelectNodes("CCD_MANIFEST/FILES/FILE");
+					nl = manifestDoc.SelectNodes("CCD_MANIFEST/FILES/FILE");
 					for (int i=0; i< nl.Count; i++)
 					{
 						strFileName = nl.Item(i).InnerText.Trim();

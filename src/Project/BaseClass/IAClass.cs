@@ -44,11 +44,11 @@ namespace Evritra.TELREVEX.IA.IA
         }
         public void AddAttribute(IAAttribute att)
         {
-            int snap = Attribute.Length;
-            IAAttribute[] new1 = new IAAttribute[snap + 1];
-            System.Array.Copy(Attribute, 0, new1, 0, snap);
-            new1[snap] = att;
-            Attribute = new1;
+            int count = Attribute.Length;
+            IAAttribute[] newAttributes = new IAAttribute[count + 1];
+            System.Array.Copy(Attribute, 0, newAttributes, 0, count);
+            newAttributes[count] = att;
+            Attribute = newAttributes;
         }
 
         public IAAttribute GetAttribute(int index)
@@ -70,11 +70,11 @@ namespace Evritra.TELREVEX.IA.IA
 
         public void AddChildNode(IAXmlNode node)
         {
-            int x = XmlNode.Length;
-            IAXmlNode[] arr1 = new IAXmlNode[x + 1];
-            Array.Copy(XmlNode, 0, arr1, 0, x);
-            arr1[x] = node;
-            XmlNode = arr1;
+            int count = XmlNode.Length;
+            IAXmlNode[] newNodes = new IAXmlNode[count + 1];
+            Array.Copy(XmlNode, 0, newNodes, 0, count);
+            newNodes[count] = node;
+            XmlNode = newNodes;
         }
 
         public IAXmlNode[] SelectNodes(string Name)
