@@ -17,7 +17,7 @@ namespace Evritra.TELREVEX.IA.IA
 {
 	public class IAMain: ISnapshotConsumer
 	{
-		#region event handlers
+		#region native driver methods
 		[DllImport("inshper.dll")]
 		public static extern void InstallSysDriver();
 
@@ -552,7 +552,7 @@ namespace Evritra.TELREVEX.IA.IA
 		}
 		#endregion
           
-		#region override methods
+		#region public methods
 		public string GetFilePath()
 		{
 			ResourceManager rm = GetResource();
@@ -589,17 +589,13 @@ namespace Evritra.TELREVEX.IA.IA
 				IAMain.PrintCopyrightInfo(!this.verbose);
 
 				//add for driver SDK miserable API of VC6.0
-				RegistryKey myKey = null;
-				myKey = Registry.LocalMachine.CreateSubKey("SYSTEM\\CurrentControlSet\\Services\\tvthper");
+				RegistryKey myKey = Registry.LocalMachine.CreateSubKey("SYSTEM\\CurrentControlSet\\Services\\tvthper");
 				if(myKey != null)
 				{
 					myKey.SetValue("Type", 1);
 					myKey.SetValue("Start", 1);
 					myKey.SetValue("ErrorControl", 1);
-					string s = "System32\\drivers\\tvtdrv.sys";
-					byte [] sUnicode = Encoding.Unicode.GetBytes(s);
-					s = Encoding.Unicode.GetString(sUnicode);
-					myKey.SetValue("ImagePath",s);
+					myKey.SetValue("ImagePath", "System32\\drivers\\tvtdrv.sys");
 
 					myKey.Close();
 				}
@@ -1208,7 +1204,6 @@ namespace Evritra.TELREVEX.IA.IA
 			{
 				StreamReader objStreamReader = new StreamReader(ConfigurationSettings.AppSettings["CopyrightInfoFile"]);
 				string strLine = "";
-				ArrayList arrLineContent = new ArrayList();
 				while(strLine != null)
 				{
 					strLine = objStreamReader.ReadLine();
